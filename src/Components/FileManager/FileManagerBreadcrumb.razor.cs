@@ -7,7 +7,6 @@ using Microsoft.Extensions.Localization;
 using ValdeRa.ZalnoLor.FileManager.Blazor.Components.FileManager;
 using ValdeRa.ZalnoLor.FileManager.Blazor.Services;
 using ValdeRa.VelneNix.Components.Common;
-using ValdeRa.VelneNix.Components.Dialogs;
 using ValdeRa.VelneNix.Components.Feedback;
 using ValdeRa.VelneNix.Components.Forms;
 using ValdeRa.VelneNix.Components.Layout;

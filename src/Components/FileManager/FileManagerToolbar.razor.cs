@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using ValdeRa.VelneNix.Components;
 using ValdeRa.VelneNix.Components.Actions;
 using ValdeRa.VelneNix.Components.Common;
-using ValdeRa.VelneNix.Components.Inputs;
 using ValdeRa.VelneNix.Components.Layout;
 using ValdeRa.VelneNix.Components.Overlays;
 

@@ -5,7 +5,6 @@ using ValdeRa.ZalnoLor.FileManager.Blazor.Public.Services;
 using ValdeRa.ZalnoLor.FileManager.FileFolders;
 using ValdeRa.ZalnoLor.FileManager.FileItems;
 using ValdeRa.ZalnoLor.FileManager.FileTypes;
-using ValdeRa.ZalnoLor.FileManager.Filters;
 using ValdeRa.VelneNix.Components;
 using ValdeRa.VelneNix.Components.Common;
 using ValdeRa.VelneNix.Components.Feedback;
