@@ -38,9 +38,10 @@ public class ImageEditorInterop(IJSRuntime jsRuntime)
     public Task<bool> ToggleCropBoxAsync(string editorId) => InvokeAsync<bool>("toggleCropBox", editorId);
 
     /// <summary>
-    /// Width divided by height; NaN frees the ratio.
+    /// Width divided by height; NaN frees the ratio. JSON has no NaN, so it goes over as null.
     /// </summary>
-    public Task SetAspectRatioAsync(string editorId, double ratio) => InvokeVoidAsync("setAspectRatio", editorId, ratio);
+    public Task SetAspectRatioAsync(string editorId, double ratio)
+        => InvokeVoidAsync("setAspectRatio", editorId, double.IsNaN(ratio) ? null : ratio);
 
     /// <summary>
     /// brightness, contrast or saturation, from -100 to 100 with 0 neutral.
