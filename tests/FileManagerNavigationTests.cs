@@ -6,9 +6,9 @@ namespace FileManager.Tests;
 public class FileManagerNavigationTests : FileManagerTestContext
 {
     [Fact]
-    public void Folder_tree_click_navigates_and_expanding_loads_children_lazily()
+    public async Task Folder_tree_click_navigates_and_expanding_loads_children_lazily()
     {
-        var reportsChild = Store.CreateAsync(new() { ParentId = ReportsId, Name = "2026" }).Result;
+        await Store.CreateAsync(new() { ParentId = ReportsId, Name = "2026" });
         var cut = RenderFileManager();
         var tree = cut.Find(".fm-tree-desktop");
 
@@ -19,7 +19,6 @@ public class FileManagerNavigationTests : FileManagerTestContext
 
         cut.Find(".fm-tree-desktop").QuerySelectorAll(".fm-tree-node-content").First(n => n.TextContent.Contains("Media")).Click();
         Assert.Equal(["clip.mp4"], ItemNames(cut));
-        Assert.NotNull(reportsChild);
     }
 
     [Fact]

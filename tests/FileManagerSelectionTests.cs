@@ -22,7 +22,7 @@ public class FileManagerSelectionTests : FileManagerTestContext
         Assert.Equal(2, selected!.Count);
         cut.FindAll(".fm-item.fm-file")[0].Click(new MouseEventArgs { CtrlKey = true });
         Assert.Equal(["readme.txt"], selected.Select(f => f.OriginalName));
-        Assert.Equal(1, cut.FindAll(".fm-item.selected").Count);
+        Assert.Single(cut.FindAll(".fm-item.selected"));
 
         cut.Find(".fm-file-view").Click();
         Assert.Empty(selected);

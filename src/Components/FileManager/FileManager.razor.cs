@@ -677,10 +677,14 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
 
             await RefreshAsync();
 
-            // A failed move only refreshes the view. No warning is shown in that case.
+            // A move with failures is reported as a warning, as the other operations do.
             if (result.Success)
             {
                 await Notify.SuccessAsync($"Moved {result.SuccessCount} item(s)");
+            }
+            else
+            {
+                await Notify.WarnAsync($"Moved {result.SuccessCount} item(s), {result.FailedCount} failed");
             }
         }
         catch (Exception ex)

@@ -39,6 +39,9 @@ public class FileView : FileManagerComponentBase
     [Parameter]
     public EventCallback<DragDropEventArgs> OnDrop { get; set; }
 
+    [Parameter]
+    public EventCallback OnSortChanged { get; set; }
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
@@ -112,10 +115,8 @@ public class FileView : FileManagerComponentBase
                 builder.OpenElement(30, "input");
                 builder.AddAttribute(31, "type", "text");
                 builder.AddAttribute(32, "class", "fm-rename-input");
-                // onblur and Enter both call FinishRename. If the Enter handler clears the rename
-                // state, the input leaves the tree, and a blur that fires after that ends the
-                // rename again. That second call can raise OnRename again when the text is not
-                // blank.
+                // onblur and Enter both call FinishRename. The first of them ends the rename, so a
+                // blur that fires after Enter raises no second OnRename.
                 builder.AddAttribute(33, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, () => FinishRename(folder.Id.Value, true)));
                 builder.AddAttribute(34, "onkeyup", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => HandleRenameKeyUp(e, folder.Id.Value, true)));
                 builder.AddAttribute(35, "autofocus");
@@ -383,6 +384,9 @@ public class FileView : FileManagerComponentBase
         {
             builder.AddAttribute(516, "draggable", "true");
             builder.AddAttribute(517, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, e => HandleDragStart(e, null, folder.Id)));
+            // A folder accepts a drop only when dragover's default is prevented.
+            builder.AddEventPreventDefaultAttribute(518, "ondragover", true);
+            builder.AddAttribute(519, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, () => HandleDrop(folder)));
         }
     }
 
@@ -545,15 +549,16 @@ public class FileView : FileManagerComponentBase
         {
             State.ClearSelection();
             State.SelectedFiles.Add(fileId.Value);
+            await OnSelectionChanged.InvokeAsync((State.SelectedFiles, State.SelectedFolders));
         }
         else if (folderId.HasValue && !State.SelectedFolders.Contains(folderId.Value))
         {
             State.ClearSelection();
             State.SelectedFolders.Add(folderId.Value);
+            await OnSelectionChanged.InvokeAsync((State.SelectedFiles, State.SelectedFolders));
         }
 
-        // Unlike the click handlers, this path does not raise OnSelectionChanged, even when the
-        // selection was replaced.
+        // Like the click handlers, a replaced selection is reported through OnSelectionChanged.
         await OnContextMenu.InvokeAsync((e.ClientX, e.ClientY, fileId, folderId));
     }
 
@@ -582,6 +587,20 @@ public class FileView : FileManagerComponentBase
         }
     }
 
+    /// <summary>
+    /// Drops the selected files and folders, the target folder itself left out, onto the folder.
+    /// </summary>
+    private async Task HandleDrop(FolderTreeNodeDto folder)
+    {
+        await OnDrop.InvokeAsync(new DragDropEventArgs
+        {
+            FileIds = State.SelectedFiles.ToList(),
+            FolderIds = State.SelectedFolders.Where(id => id != folder.Id).ToList(),
+            TargetFolderId = folder.Id,
+            TargetPath = folder.Path
+        });
+    }
+
     private async Task HandleRenameKeyUp(KeyboardEventArgs e, Guid id, bool isFolder)
     {
         if (e.Key == "Enter")
@@ -599,21 +618,24 @@ public class FileView : FileManagerComponentBase
 
     private async Task FinishRename(Guid id, bool isFolder)
     {
+        // Rename mode ends before OnRename is raised, so a second call (the blur after Enter)
+        // finds it ended and does nothing.
+        if (!State.IsRenaming) return;
+        State.IsRenaming = false;
+        State.RenamingItemId = null;
+
         // Blank or whitespace text raises no rename event, but rename mode still ends. The edit is
         // then dropped as if it were cancelled.
         if (!string.IsNullOrWhiteSpace(_renameText))
         {
             await OnRename.InvokeAsync((id, _renameText, isFolder));
         }
-
-        State.IsRenaming = false;
-        State.RenamingItemId = null;
     }
 
-    private void SortBy(string field)
+    private async Task SortBy(string field)
     {
         // Clicking the active column flips the direction. Clicking a new column sorts it
-        // ascending. Only State changes here; the ordering itself is applied elsewhere.
+        // ascending. State changes here; OnSortChanged then reloads the contents in that order.
         if (State.SortField == field)
         {
             State.SortDescending = !State.SortDescending;
@@ -623,6 +645,8 @@ public class FileView : FileManagerComponentBase
             State.SortField = field;
             State.SortDescending = false;
         }
+
+        await OnSortChanged.InvokeAsync();
     }
 
     private string GetSortIndicator(string field)
