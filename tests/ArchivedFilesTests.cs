@@ -50,6 +50,6 @@ public class ArchivedFilesTests : FileManagerTestContext
         cut.FindAll(".zalnolor-page-toolbar button")[1].Click();
         Assert.Equal(1, (await Store.GetArchivedFilesAsync(new())).TotalCount);
         Assert.Equal(["old-00.txt"], Names(cut));
-        Assert.Equal("success", Feedback.Entries[^1].Kind);
+        Assert.Equal(new("success", "20 file(s) restored"), Feedback.Entries[^1]);
     }
 }

@@ -12,6 +12,7 @@ public class FileManagerBrowseTests : FileManagerTestContext
 
         Assert.Equal(["Drafts", "Reports", "photo.png", "readme.txt"], ItemNames(cut));
         Assert.Contains("Documents", cut.Find(".fm-breadcrumb").TextContent);
+        Assert.Equal("2 folder(s), 2 file(s)", cut.Find(".status-item-count").TextContent);
 
         cut.FindAll(".fm-item.fm-folder")[1].DoubleClick();
         Assert.Equal(["q1.pdf"], ItemNames(cut));

@@ -42,7 +42,7 @@ public class FileManagerNavigationTests : FileManagerTestContext
     {
         var cut = RenderFileManager();
 
-        cut.Find(".fm-toolbar-desktop button[title=ViewOptions]").Click();
+        cut.Find(".fm-toolbar-desktop button[title=View]").Click();
         cut.FindAll(".fm-toolbar-desktop .sb-menu-item").First(i => i.TextContent.Contains("Details")).Click();
         Assert.NotNull(cut.Find("table.fm-details-table"));
         Assert.Empty(cut.FindAll(".fm-toolbar-desktop .sb-menu-items"));
@@ -56,7 +56,7 @@ public class FileManagerNavigationTests : FileManagerTestContext
     {
         var cut = RenderFileManager();
 
-        cut.Find(".fm-toolbar-desktop button[title=BlobStorageView]").Click();
+        cut.Find(".fm-toolbar-desktop button[title='Blob storage']").Click();
         Assert.Empty(cut.FindAll(".fm-tree-desktop"));
         Assert.Equal(["docs", "media"], ItemNames(cut));
         Assert.True(cut.Find(".fm-toolbar-btn-newfolder").HasAttribute("disabled"));
@@ -70,7 +70,7 @@ public class FileManagerNavigationTests : FileManagerTestContext
         cut.Find(".fm-toolbar-desktop .fm-toolbar-btn-upload").Click();
         Assert.Empty(cut.FindAll(".sb-dialog"));
 
-        cut.Find(".fm-toolbar-desktop button[title=BlobStorageView]").Click();
+        cut.Find(".fm-toolbar-desktop button[title='Blob storage']").Click();
         Assert.NotNull(cut.Find(".fm-tree-desktop"));
         Assert.Equal(4, ItemNames(cut).Length);
     }

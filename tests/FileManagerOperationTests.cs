@@ -153,6 +153,7 @@ public class FileManagerOperationTests : FileManagerTestContext
         cut.Find(".fm-toolbar-desktop button[title=Paste]").Click();
 
         Assert.Equal("warning", Feedback.Entries[^1].Kind);
+        Assert.StartsWith("Paste finished with errors: The folder 'Reports'", Feedback.Entries[^1].Text);
         Assert.Empty(await Store.GetChildrenAsync(ReportsId, "/docs/Reports"));
     }
 }

@@ -42,7 +42,7 @@ public class FileManagerSelectionTests : FileManagerTestContext
             .Add(f => f.ShowPropertiesPanel, false)
             .Add(f => f.ShowPropertiesPanelChanged, value => requested = value));
 
-        cut.Find(".fm-toolbar-desktop button[title=PropertiesPanel]").Click();
+        cut.Find(".fm-toolbar-desktop button[title=Properties]").Click();
         Assert.True(requested);
 
         cut.Render(p => p.Add(f => f.ShowPropertiesPanel, true));

@@ -49,7 +49,7 @@ public class ImageEditorTests : FileManagerTestContext
         FileItemDto? saved = null;
         var cut = RenderEditor(f => saved = f);
 
-        cut.FindAll(".sb-dialog-footer button").First(b => b.TextContent.Contains("SaveAs")).Click();
+        cut.FindAll(".sb-dialog-footer button").First(b => b.TextContent.Contains("Save as")).Click();
         cut.Find(".sb-dialog-small input").Input("cover");
         cut.FindAll(".sb-dialog-small .sb-dialog-footer button")[1].Click();
 
