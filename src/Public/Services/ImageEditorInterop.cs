@@ -61,15 +61,11 @@ public class ImageEditorInterop(IJSRuntime jsRuntime)
 
     public Task DestroyAsync(string editorId) => InvokeVoidAsync("destroy", editorId);
 
+    private Task<IJSObjectReference> Module => _module ??= jsRuntime.InvokeAsync<IJSObjectReference>("import", ModulePath).AsTask();
+
     private async Task<T> InvokeAsync<T>(string identifier, params object?[] args)
-    {
-        _module ??= jsRuntime.InvokeAsync<IJSObjectReference>("import", ModulePath).AsTask();
-        return await (await _module).InvokeAsync<T>(identifier, args);
-    }
+        => await (await Module).InvokeAsync<T>(identifier, args);
 
     private async Task InvokeVoidAsync(string identifier, params object?[] args)
-    {
-        _module ??= jsRuntime.InvokeAsync<IJSObjectReference>("import", ModulePath).AsTask();
-        await (await _module).InvokeVoidAsync(identifier, args);
-    }
+        => await (await Module).InvokeVoidAsync(identifier, args);
 }

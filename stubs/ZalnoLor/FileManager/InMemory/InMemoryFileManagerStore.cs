@@ -70,7 +70,7 @@ public class InMemoryFileManagerStore(IClock clock)
 
     public Task<List<FolderTreeNodeDto>> GetTreeAsync()
     {
-        var nodes = _structures.Select(s => ToNode(_folders[s.FolderId])).ToList();
+        var nodes = TopNodes();
         foreach (var node in nodes)
         {
             node.Children = ChildrenOf(node.Id!.Value).Select(ToNode).ToList();
@@ -80,7 +80,7 @@ public class InMemoryFileManagerStore(IClock clock)
 
     public Task<List<FolderTreeNodeDto>> GetChildrenAsync(Guid? id, string path)
     {
-        var folder = id.HasValue ? GetFolder(id.Value) : FindFolder(path) ?? throw new KeyNotFoundException($"No folder at {path}");
+        var folder = FindFolder(id, path) ?? throw new KeyNotFoundException($"No folder at {path}");
         return Task.FromResult(ChildrenOf(folder.Id).Select(ToNode).ToList());
     }
 
@@ -111,15 +111,15 @@ public class InMemoryFileManagerStore(IClock clock)
 
     private FolderContentsDto GetTreeContents(GetFolderContentsInput input)
     {
-        var folder = input.FolderId.HasValue ? GetFolder(input.FolderId.Value) : FindFolder(input.VirtualPath);
+        var folder = FindFolder(input.FolderId, input.VirtualPath);
         if (folder == null)
         {
             // Above the structures: their top folders.
-            return new FolderContentsDto { Folders = _structures.Select(s => ToNode(_folders[s.FolderId])).ToList() };
+            return new FolderContentsDto { Folders = TopNodes() };
         }
 
         var breadcrumbs = new List<BreadcrumbItemDto>();
-        for (var f = folder; f != null; f = f.ParentId.HasValue ? _folders[f.ParentId.Value] : null)
+        for (var f = folder; f != null; f = Parent(f))
         {
             breadcrumbs.Insert(0, new BreadcrumbItemDto { Id = f.Id, Name = f.Name, Path = PathOf(f) });
         }
@@ -127,7 +127,7 @@ public class InMemoryFileManagerStore(IClock clock)
         return new FolderContentsDto
         {
             CurrentFolder = ToNode(folder),
-            ParentFolder = folder.ParentId.HasValue ? ToNode(_folders[folder.ParentId.Value]) : null,
+            ParentFolder = Parent(folder) is { } parent ? ToNode(parent) : null,
             Breadcrumbs = breadcrumbs,
             Folders = ChildrenOf(folder.Id).Where(f => Matches(f.Name, input.Filter)).Select(ToNode).ToList(),
             Files = _files.Values.Where(f => f.FolderId == folder.Id && !f.Item.IsArchived).Select(f => f.Item).ToList()
@@ -166,7 +166,7 @@ public class InMemoryFileManagerStore(IClock clock)
 
     public Task<FolderTreeNodeDto> CreateAsync(CreateFolderInput input)
     {
-        var parent = input.ParentId.HasValue ? GetFolder(input.ParentId.Value) : FindFolder(input.ParentPath)
+        var parent = FindFolder(input.ParentId, input.ParentPath)
             ?? throw new InvalidOperationException("Folders are created inside a structure.");
         var name = input.Name.Trim();
         EnsureNameIsFree(parent.Id, name, null);
@@ -306,7 +306,7 @@ public class InMemoryFileManagerStore(IClock clock)
     public Task<PasteResultDto> PasteAsync(PasteInput input)
     {
         var result = new PasteResultDto();
-        var target = input.TargetFolderId.HasValue ? GetFolder(input.TargetFolderId.Value) : FindFolder(input.TargetPath);
+        var target = FindFolder(input.TargetFolderId, input.TargetPath);
         if (target == null)
         {
             result.Errors.Add("Paste needs a target folder.");
@@ -382,7 +382,7 @@ public class InMemoryFileManagerStore(IClock clock)
     public Task<BulkOperationResultDto> MoveItemsAsync(BulkMoveInput input)
     {
         var result = new BulkOperationResultDto();
-        var target = input.TargetFolderId.HasValue ? GetFolder(input.TargetFolderId.Value) : FindFolder(input.TargetPath)
+        var target = FindFolder(input.TargetFolderId, input.TargetPath)
             ?? throw new InvalidOperationException("Move needs a target folder.");
         foreach (var id in input.FileIds)
         {
@@ -474,8 +474,17 @@ public class InMemoryFileManagerStore(IClock clock)
     private StoredFile GetFile(Guid id)
         => _files.TryGetValue(id, out var file) ? file : throw new KeyNotFoundException($"File {id} was not found.");
 
+    /// <summary>
+    /// The folder with the id, or else the one at the path.
+    /// </summary>
+    private Folder? FindFolder(Guid? id, string? path) => id.HasValue ? GetFolder(id.Value) : FindFolder(path);
+
     private Folder? FindFolder(string? path)
         => string.IsNullOrEmpty(path) ? null : _folders.Values.FirstOrDefault(f => PathOf(f) == path.TrimEnd('/'));
+
+    private Folder? Parent(Folder folder) => folder.ParentId.HasValue ? _folders[folder.ParentId.Value] : null;
+
+    private List<FolderTreeNodeDto> TopNodes() => _structures.Select(s => ToNode(_folders[s.FolderId])).ToList();
 
     private IEnumerable<Folder> ChildrenOf(Guid id)
         => _folders.Values.Where(f => f.ParentId == id).OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase);
@@ -484,11 +493,11 @@ public class InMemoryFileManagerStore(IClock clock)
     /// A top folder sits at "/{structure key}"; below it each folder adds "/{name}".
     /// </summary>
     private string PathOf(Folder folder)
-        => folder.ParentId.HasValue ? PathOf(_folders[folder.ParentId.Value]) + "/" + folder.Name : "/" + folder.StructureKey;
+        => Parent(folder) is { } parent ? PathOf(parent) + "/" + folder.Name : "/" + folder.StructureKey;
 
     private bool IsSameOrBelow(Folder folder, Guid ancestorId)
     {
-        for (Folder? f = folder; f != null; f = f.ParentId.HasValue ? _folders[f.ParentId.Value] : null)
+        for (Folder? f = folder; f != null; f = Parent(f))
         {
             if (f.Id == ancestorId) return true;
         }
