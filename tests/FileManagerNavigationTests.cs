@@ -22,6 +22,19 @@ public class FileManagerNavigationTests : FileManagerTestContext
     }
 
     [Fact]
+    public void Back_starts_disabled_in_tree_mode_and_returns_from_a_subfolder_to_the_first_root()
+    {
+        var cut = RenderFileManager();
+        Assert.True(cut.Find(".fm-toolbar-desktop button[title=Back]").HasAttribute("disabled"));
+
+        cut.FindAll(".fm-item.fm-folder")[1].DoubleClick();
+        cut.Find(".fm-toolbar-desktop button[title=Back]").Click();
+
+        Assert.Equal(["Drafts", "Reports", "photo.png", "readme.txt"], ItemNames(cut));
+        Assert.True(cut.Find(".fm-toolbar-desktop button[title=Back]").HasAttribute("disabled"));
+    }
+
+    [Fact]
     public void Folders_drawer_opens_navigates_and_closes_and_offers_a_new_folder()
     {
         var cut = RenderFileManager();

@@ -144,6 +144,20 @@ public class FileManagerOperationTests : FileManagerTestContext
     }
 
     [Fact]
+    public void A_folder_cut_and_pasted_into_another_folder_moves_in_the_tree()
+    {
+        var cut = RenderFileManager();
+
+        ContextMenu(cut, "Drafts", "Cut");
+        cut.FindAll(".fm-item.fm-folder")[1].DoubleClick();
+        cut.Find(".fm-toolbar-desktop button[title=Paste]").Click();
+
+        Assert.Equal(["Reports"], cut.FindAll(".fm-tree-desktop .fm-tree-children .fm-tree-label").Select(l => l.TextContent));
+        cut.Find(".fm-tree-desktop .fm-tree-children .fm-tree-toggle").Click();
+        Assert.Equal(["Drafts"], cut.FindAll(".fm-tree-desktop .fm-tree-children .fm-tree-children .fm-tree-label").Select(l => l.TextContent));
+    }
+
+    [Fact]
     public async Task Pasting_a_folder_into_itself_is_refused_with_a_warning()
     {
         var cut = RenderFileManager();

@@ -18,6 +18,7 @@ public class FileManagerToolbarTests : FileManagerTestContext
         Assert.True(toolbar.Find("button[title=Back]").HasAttribute("disabled"));
 
         state.NavigateTo(Guid.NewGuid(), "/docs");
+        state.NavigateTo(Guid.NewGuid(), "/docs/Reports");
         toolbar.Render();
         toolbar.Find("button[title=Back]").Click();
 

@@ -354,6 +354,11 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
             // The clipboard is reloaded before refreshing because a paste of cut items can empty
             // it on the backend.
             await LoadClipboardState();
+            // Copied or moved folders change the folder structure, so the tree reloads.
+            if (result.FoldersCopied + result.FoldersMoved > 0)
+            {
+                _treeRefreshTrigger++; // Trigger tree refresh
+            }
             await RefreshAsync();
 
             if (result.Success)
@@ -675,6 +680,11 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
                 TargetPath = args.TargetPath
             });
 
+            // Moved folders change the folder structure, so the tree reloads.
+            if (args.FolderIds.Count > 0 && result.SuccessCount > 0)
+            {
+                _treeRefreshTrigger++; // Trigger tree refresh
+            }
             await RefreshAsync();
 
             // A move with failures is reported as a warning, as the other operations do.

@@ -34,12 +34,14 @@ public class FileManagerState
 
     /// <summary>
     /// Goes to a new location; the one left is remembered for Back and the Forward history is
-    /// dropped. Going to where the state already is changes nothing.
+    /// dropped. Going to where the state already is changes nothing. In tree mode the unnamed root
+    /// "/" only leads on to the first backend root, so it is not remembered for Back.
     /// </summary>
     public void NavigateTo(Guid? folderId, string path)
     {
         if (folderId == CurrentFolderId && path == CurrentPath) return;
-        _back.Push((CurrentFolderId, CurrentPath));
+        if (SourceMode != FileExplorerSourceMode.Tree || CurrentFolderId != null || CurrentPath != "/")
+            _back.Push((CurrentFolderId, CurrentPath));
         _forward.Clear();
         MoveTo(folderId, path);
     }
