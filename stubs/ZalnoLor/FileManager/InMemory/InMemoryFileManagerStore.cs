@@ -130,7 +130,7 @@ public class InMemoryFileManagerStore(IClock clock)
             ParentFolder = Parent(folder) is { } parent ? ToNode(parent) : null,
             Breadcrumbs = breadcrumbs,
             Folders = ChildrenOf(folder.Id).Where(f => Matches(f.Name, input.Filter)).Select(ToNode).ToList(),
-            Files = _files.Values.Where(f => f.FolderId == folder.Id && !f.Item.IsArchived).Select(f => f.Item).ToList()
+            Files = FilesIn(folder.Id).Select(f => f.Item).ToList()
         };
     }
 
@@ -508,7 +508,7 @@ public class InMemoryFileManagerStore(IClock clock)
     {
         if (!_folders.TryGetValue(id, out var folder)) return $"Folder {id} no longer exists.";
         if (IsSameOrBelow(target, id)) return $"The folder '{folder.Name}' can't go into itself or a folder below it.";
-        if (_folders.Values.Any(f => f.ParentId == target.Id && f.Id != id && string.Equals(f.Name, folder.Name, StringComparison.OrdinalIgnoreCase)))
+        if (NameIsTaken(target.Id, folder.Name, id))
             return $"A folder named '{folder.Name}' already exists in '{target.Name}'.";
         return null;
     }
@@ -516,9 +516,21 @@ public class InMemoryFileManagerStore(IClock clock)
     private void EnsureNameIsFree(Guid parentId, string name, Guid? self)
     {
         if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("A folder needs a name.");
-        if (ChildrenOf(parentId).Any(f => f.Id != self && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)))
+        if (NameIsTaken(parentId, name, self))
             throw new InvalidOperationException($"A folder named '{name}' already exists here.");
     }
+
+    /// <summary>
+    /// Another folder than self under the parent has the name, in any case.
+    /// </summary>
+    private bool NameIsTaken(Guid parentId, string name, Guid? self)
+        => ChildrenOf(parentId).Any(f => f.Id != self && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// The folder's files that are not archived.
+    /// </summary>
+    private IEnumerable<StoredFile> FilesIn(Guid folderId)
+        => _files.Values.Where(f => f.FolderId == folderId && !f.Item.IsArchived);
 
     private FolderTreeNodeDto ToNode(Folder folder) => new()
     {
@@ -528,7 +540,7 @@ public class InMemoryFileManagerStore(IClock clock)
         Type = folder.ParentId.HasValue ? FolderTypeDto.Regular : FolderTypeDto.Structure,
         StructureKey = folder.StructureKey,
         HasChildren = _folders.Values.Any(f => f.ParentId == folder.Id),
-        FileCount = _files.Values.Count(f => f.FolderId == folder.Id && !f.Item.IsArchived)
+        FileCount = FilesIn(folder.Id).Count()
     };
 
     /// <summary>
@@ -581,7 +593,7 @@ public class InMemoryFileManagerStore(IClock clock)
     {
         var copy = new Folder { Id = Guid.NewGuid(), ParentId = target.Id, Name = source.Name, StructureKey = target.StructureKey };
         var children = ChildrenOf(source.Id).ToList();
-        var files = _files.Values.Where(f => f.FolderId == source.Id && !f.Item.IsArchived).ToList();
+        var files = FilesIn(source.Id).ToList();
         _folders[copy.Id] = copy;
         files.ForEach(f => CopyFile(f, copy));
         children.ForEach(c => CopyFolder(c, copy));
