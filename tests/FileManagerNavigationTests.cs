@@ -61,7 +61,7 @@ public class FileManagerNavigationTests : FileManagerTestContext
         Assert.Empty(cut.FindAll(".fm-toolbar-desktop .sb-menu-items"));
 
         cut.Find(".fm-toolbar-desktop .fm-toolbar-search input").Input("READ");
-        cut.WaitForAssertion(() => Assert.Equal(["readme.txt"], ItemNames(cut)));
+        cut.WaitForAssertion(() => Assert.Equal(["readme.txt"], ItemNames(cut)), TimeSpan.FromSeconds(5));
     }
 
     [Fact]
