@@ -1,4 +1,6 @@
 using Bunit;
+using ValdeRa.ZalnoLor.FileManager.Blazor.Components.FileManager;
+using ValdeRa.ZalnoLor.FileManager.FileFolders;
 using Xunit;
 
 namespace FileManager.Tests;
@@ -19,6 +21,11 @@ public class FileManagerNavigationTests : FileManagerTestContext
 
         cut.Find(".fm-tree-desktop").QuerySelectorAll(".fm-tree-node-content").First(n => n.TextContent.Contains("Media")).Click();
         Assert.Equal(["clip.mp4"], ItemNames(cut));
+
+        // With no folder selected, a node without an id (such as a tenant root) is selected only at "/".
+        bool Selected(string path) => Render<FolderTreeNode>(p => p.Add(n => n.Node, new FolderTreeNodeDto { Name = "Tenant", Path = path }))
+            .Find("li").ClassList.Contains("selected");
+        Assert.Equal((true, false), (Selected("/"), Selected("/tenant")));
     }
 
     [Fact]

@@ -35,6 +35,7 @@ public class ImageEditorTests : FileManagerTestContext
         FileItemDto? saved = null;
         var cut = RenderEditor(f => saved = f);
 
+        cut.Render(); // a host render while the dialog is open keeps the editor and the chosen format
         cut.FindAll(".sb-dialog-footer button")[^1].Click();
 
         Assert.Equal(Photo.Id, saved!.Id);
@@ -69,6 +70,7 @@ public class ImageEditorTests : FileManagerTestContext
         var cut = Render<QuickShareModal>(p => p.Add(m => m.Open, true).Add(m => m.FileId, Readme.Id));
 
         cut.FindAll(".sb-dialog-footer button")[1].Click();
+        cut.Render(); // a host render while the dialog is open keeps the link
         cut.Find(".fm-quick-share-link-section .sb-icon-btn").Click();
 
         var copied = (string)clipboard.Invocations["copyToClipboard"].Single().Arguments[0]!;

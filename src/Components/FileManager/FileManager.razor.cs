@@ -448,7 +448,7 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
             _state.ClearSelection();
 
             // The tree is reloaded only when something was actually removed.
-            if (result.Success && result.SuccessCount > 0)
+            if (result.SuccessCount > 0)
             {
                 _treeRefreshTrigger++; // Trigger tree refresh
             }

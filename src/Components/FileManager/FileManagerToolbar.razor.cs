@@ -130,7 +130,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
         builder.AddComponentParameter(10, "Justify", SbJustify.SpaceBetween);
         builder.AddComponentParameter(11, "Class", "w-100");
         builder.AddComponentParameter(12, "role", "toolbar");
-        builder.AddComponentParameter(13, "aria-label", L["UploadFiles"]);
+        builder.AddComponentParameter(13, "aria-label", L["Actions"]);
         builder.AddAttribute(14, "ChildContent", (RenderFragment)BuildDesktopContent);
         builder.CloseComponent();
         builder.CloseElement();
@@ -144,7 +144,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
         builder.AddComponentParameter(247, "Gap", 2);
         builder.AddComponentParameter(248, "Class", "w-100");
         builder.AddComponentParameter(249, "role", "toolbar");
-        builder.AddComponentParameter(250, "aria-label", L["UploadFiles"]);
+        builder.AddComponentParameter(250, "aria-label", L["Actions"]);
         builder.AddAttribute(251, "ChildContent", (RenderFragment)BuildMobileContent);
         builder.CloseComponent();
         builder.CloseElement();

@@ -609,10 +609,11 @@ public class FileView : FileManagerComponentBase
         }
         else if (e.Key == "Escape")
         {
-            // Escape clears the state without calling OnRename. _renameText keeps its value until
-            // the next rename of a different item reseeds it.
+            // Escape clears the state without calling OnRename, and the next rename of any item
+            // reseeds _renameText.
             State.IsRenaming = false;
             State.RenamingItemId = null;
+            _lastRenamingItemId = null;
         }
     }
 
@@ -623,6 +624,7 @@ public class FileView : FileManagerComponentBase
         if (!State.IsRenaming) return;
         State.IsRenaming = false;
         State.RenamingItemId = null;
+        _lastRenamingItemId = null;
 
         // Blank or whitespace text raises no rename event, but rename mode still ends. The edit is
         // then dropped as if it were cancelled.

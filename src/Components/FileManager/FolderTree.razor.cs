@@ -61,9 +61,10 @@ public partial class FolderTree
                 node.IsExpanded = true;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Silently handle error - show empty tree
+            // The error is shown to the user, and the tree stays empty
+            await HandleErrorAsync(ex);
             _rootNodes = new List<FolderTreeNodeDto>();
         }
         finally
@@ -89,9 +90,10 @@ public partial class FolderTree
             // The node is changed in place, so a render has to be asked for here.
             StateHasChanged();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Silently handle error
+            // The error is shown to the user, and the branch stays empty
+            await HandleErrorAsync(ex);
             node.Children = new List<FolderTreeNodeDto>();
         }
     }

@@ -28,7 +28,7 @@ public partial class FolderTreeNode
     /// A node with no id counts as selected only when nothing is selected and its path is "/", so a
     /// null id alone does not mark a node as selected.
     /// </summary>
-    private bool IsSelected => Node.Id == SelectedFolderId || (Node.Id == null && SelectedFolderId == null && Node.Path == "/");
+    private bool IsSelected => (Node.Id != null && Node.Id == SelectedFolderId) || (Node.Id == null && SelectedFolderId == null && Node.Path == "/");
 
     private async Task HandleClick()
     {

@@ -46,6 +46,7 @@ public class ImageEditorModal : FileManagerComponentBase
     private string _imageSrc = "";
     private bool _isLoading = true;
     private string? _editorId;
+    private Guid? _shownFileId;
     private bool _isSaving;
     private bool _canUndo;
     private bool _canRedo;
@@ -65,14 +66,18 @@ public class ImageEditorModal : FileManagerComponentBase
     private string _saveAsFileName = "";
 
     /// <summary>
-    /// This runs each time the parent sets parameters while Open is true and File is present. Every
-    /// run resets the toolbar, filter and save state to defaults and drops _editorId, so the editor
-    /// is set up again once the new image loads.
+    /// This runs when the dialog opens or is given another file while open. It destroys an editor
+    /// left from before, resets the toolbar, filter and save state to defaults and drops _editorId,
+    /// so the editor is set up again once the new image loads. A parent re-render with the same
+    /// open file keeps the editor and the user's edits.
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
-        if (Open && File != null)
+        var shownFileId = _shownFileId;
+        _shownFileId = Open ? File?.Id : null;
+        if (Open && File != null && File.Id != shownFileId)
         {
+            var previousEditorId = _editorId;
             // The current clock ticks go into the stream URL, so the source value differs on each
             // open and not just per file.
             _imageSrc = FileItemUrlProvider.GetStreamUrl(File.Id, Clock.Now.Ticks,
@@ -91,6 +96,9 @@ public class ImageEditorModal : FileManagerComponentBase
             _saveFormat = "image/png";
             _saveQuality = 0.92;
             StateHasChanged();
+            // The old editor goes only after the state above stops referring to its image.
+            if (!string.IsNullOrEmpty(previousEditorId))
+                await ImageEditorInterop.DestroyAsync(previousEditorId);
         }
     }
 
@@ -337,7 +345,8 @@ public class ImageEditorModal : FileManagerComponentBase
                 new ReplaceFileContentInput { Content = bytes, FileName = fileName, MimeType = _saveFormat });
 
             // The dialog is closed before OnSaved runs, so the parent receives the updated item
-            // after the editor has already been dismissed.
+            // after the editor has already been dismissed and destroyed.
+            await ImageEditorInterop.DestroyAsync(_editorId);
             await OpenChanged.InvokeAsync(false);
             await OnSaved.InvokeAsync(updated);
             await Notify.SuccessAsync(L["SavedSuccessfully"].Value ?? "Saved");
@@ -362,7 +371,7 @@ public class ImageEditorModal : FileManagerComponentBase
     private void OpenSaveAsDialog()
     {
         var ext = _saveFormat switch { "image/jpeg" => ".jpg", "image/webp" => ".webp", _ => ".png" };
-        _saveAsFileName = Path.ChangeExtension(Path.GetFileNameWithoutExtension(File?.OriginalName ?? "") + (L["CopySuffix"].Value ?? " - Copy"), ext);
+        _saveAsFileName = Path.GetFileNameWithoutExtension(File?.OriginalName ?? "") + (L["CopySuffix"].Value ?? " - Copy") + ext;
         _saveAsDialogOpen = true;
     }
 
@@ -419,6 +428,7 @@ public class ImageEditorModal : FileManagerComponentBase
                 FolderId = CurrentFolderId
             });
 
+            await ImageEditorInterop.DestroyAsync(_editorId);
             await OpenChanged.InvokeAsync(false);
             await OnSaved.InvokeAsync(newFile);
             await Notify.SuccessAsync(L["SavedSuccessfully"].Value ?? "Saved");

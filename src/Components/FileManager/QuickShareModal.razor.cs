@@ -45,6 +45,7 @@ public class QuickShareModal : FileManagerComponentBase
 
     private bool _loading;
     private bool _useCustom;
+    private Guid? _shownFileId;
     private int _customMinutes = 1440;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -210,16 +211,16 @@ public class QuickShareModal : FileManagerComponentBase
 
     protected override void OnParametersSet()
     {
-        // This reset runs on every parameter set while the dialog is open, not only when it opens,
-        // so a parent re-render with Open still true clears a generated link and the chosen
-        // duration.
-        if (Open && FileId.HasValue)
+        // The reset runs when the dialog opens or is shown for another file, so a parent
+        // re-render with Open still true keeps a generated link and the chosen duration.
+        if (Open && FileId.HasValue && FileId != _shownFileId)
         {
             _durationMinutes = 1440;
             _generatedUrl = "";
             _useCustom = false;
             _customMinutes = 1440;
         }
+        _shownFileId = Open ? FileId : null;
     }
 
     private void SelectDuration(int minutes)
