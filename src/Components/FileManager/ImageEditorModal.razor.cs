@@ -346,8 +346,7 @@ public class ImageEditorModal : FileManagerComponentBase
 
             // The dialog is closed before OnSaved runs, so the parent receives the updated item
             // after the editor has already been dismissed and destroyed.
-            await ImageEditorInterop.DestroyAsync(_editorId);
-            await OpenChanged.InvokeAsync(false);
+            await CancelAsync();
             await OnSaved.InvokeAsync(updated);
             await Notify.SuccessAsync(L["SavedSuccessfully"].Value ?? "Saved");
         }
@@ -428,8 +427,7 @@ public class ImageEditorModal : FileManagerComponentBase
                 FolderId = CurrentFolderId
             });
 
-            await ImageEditorInterop.DestroyAsync(_editorId);
-            await OpenChanged.InvokeAsync(false);
+            await CancelAsync();
             await OnSaved.InvokeAsync(newFile);
             await Notify.SuccessAsync(L["SavedSuccessfully"].Value ?? "Saved");
         }
@@ -445,7 +443,7 @@ public class ImageEditorModal : FileManagerComponentBase
 
     /// <summary>
     /// Closing tears down the browser-side editor when one was created, then tells the parent the
-    /// dialog is closed. Both the close button and the footer Cancel end up here.
+    /// dialog is closed. The close button, the footer Cancel and a finished save end up here.
     /// </summary>
     private async Task CancelAsync()
     {
