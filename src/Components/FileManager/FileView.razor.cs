@@ -680,7 +680,7 @@ public class FileView : FileManagerComponentBase
     /// DB stores names like "fa-layer-group" which need to become "layers".
     /// </summary>
     private static string GetFolderIconName(FolderTreeNodeDto folder)
-        => NormalizeSufiIconName(folder.Icon ?? "folder");
+        => NormalizeIconName(folder.Icon ?? "folder");
 
     /// <summary>
     /// Returns the VelneNix icon name for a file based on its MIME type.
@@ -709,7 +709,7 @@ public class FileView : FileManagerComponentBase
     /// Strips DevExpress "fa-" prefix and maps old Snowflake-era names that
     /// no longer exist in BrabeVel to the equivalent BrabeVel alias.
     /// </summary>
-    private static string NormalizeSufiIconName(string icon)
+    private static string NormalizeIconName(string icon)
     {
         if (string.IsNullOrEmpty(icon)) return "folder";
 
