@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using ValdeRa.ZalnoLor.FileManager.FileFolders;
 using ValdeRa.VelneNix.Components;
 using ValdeRa.VelneNix.Components.Actions;
 using ValdeRa.VelneNix.Components.Common;
@@ -72,7 +73,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
     public EventCallback<FileViewMode> OnViewModeChanged { get; set; }
 
     [Parameter]
-    public EventCallback<ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode> OnSourceModeChanged { get; set; }
+    public EventCallback<FileExplorerSourceMode> OnSourceModeChanged { get; set; }
 
     [Parameter]
     public EventCallback<string> OnSearch { get; set; }
@@ -222,7 +223,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
             content.AddComponentParameter(213, "Size", SbSize.Small);
             // New folder is disabled in BlobStorage source mode. The upload button has no such
             // check.
-            content.AddComponentParameter(214, "Disabled", State.SourceMode == ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.BlobStorage);
+            content.AddComponentParameter(214, "Disabled", State.SourceMode == FileExplorerSourceMode.BlobStorage);
             content.AddComponentParameter(215, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnNewFolder));
             content.AddComponentParameter(216, "Title", L["NewFolder"]);
             content.AddComponentParameter(217, "Class", "fm-toolbar-btn-newfolder");
@@ -446,7 +447,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
         builder.OpenRegion(sequence);
         builder.OpenComponent<SbButton>(0);
         builder.AddComponentParameter(1, "Color",
-            State.SourceMode == ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.BlobStorage ? SbColor.Primary : SbColor.Default);
+            State.SourceMode == FileExplorerSourceMode.BlobStorage ? SbColor.Primary : SbColor.Default);
         builder.AddComponentParameter(2, "Size", SbSize.Small);
         builder.AddComponentParameter(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleSourceMode));
         builder.AddComponentParameter(4, "Title", L["BlobStorageView"]);
@@ -546,10 +547,10 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
     {
         // Any mode other than DirectoryMap toggles to DirectoryMap. Only DirectoryMap moves to
         // BlobStorage. The toolbar does not change State itself; the parent applies the new mode.
-        ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode newMode =
-            State.SourceMode == ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.DirectoryMap
-                ? ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.BlobStorage
-                : ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.DirectoryMap;
+        FileExplorerSourceMode newMode =
+            State.SourceMode == FileExplorerSourceMode.DirectoryMap
+                ? FileExplorerSourceMode.BlobStorage
+                : FileExplorerSourceMode.DirectoryMap;
 
         await OnSourceModeChanged.InvokeAsync(newMode);
     }
@@ -560,7 +561,7 @@ public class FileManagerToolbar : FileManagerComponentBase, IDisposable
     private string GetSourceModeLabel()
     {
         // Every mode other than BlobStorage is labeled as the DirectoryMap view.
-        return State.SourceMode == ValdeRa.ZalnoLor.FileManager.FileFolders.FileExplorerSourceMode.BlobStorage
+        return State.SourceMode == FileExplorerSourceMode.BlobStorage
             ? L["BlobStorageView"].Value
             : L["DirectoryMapView"].Value;
     }
