@@ -267,8 +267,7 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
         StateHasChanged();
 
         // Notify parent component of selection change
-        var selectedFiles = GetSelectedFiles();
-        await OnSelectionChanged.InvokeAsync(selectedFiles);
+        await OnSelectionChanged.InvokeAsync(GetSelectedFiles());
     }
 
     private List<FileItemDto> GetSelectedFiles()
@@ -754,8 +753,7 @@ public partial class FileManager : FileManagerComponentBase, IDisposable
     {
         // The panel's visibility belongs to the parent. This only asks for the flipped value
         // through the callback and does not change ShowPropertiesPanel itself.
-        var newValue = !ShowPropertiesPanel;
-        await ShowPropertiesPanelChanged.InvokeAsync(newValue);
+        await ShowPropertiesPanelChanged.InvokeAsync(!ShowPropertiesPanel);
     }
 
     #endregion

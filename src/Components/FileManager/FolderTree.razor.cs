@@ -85,8 +85,7 @@ public partial class FolderTree
 
         try
         {
-            var children = await FolderAppService.GetChildrenAsync(node.Id, node.Path);
-            node.Children = children;
+            node.Children = await FolderAppService.GetChildrenAsync(node.Id, node.Path);
             // The node is changed in place, so a render has to be asked for here.
             StateHasChanged();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -97,7 +98,7 @@ public class QuickShareModal : FileManagerComponentBase
                 field.AddComponentParameter(37, "Placeholder", "1-10080");
                 field.AddComponentParameter(38, "Value", _customMinutes);
                 field.AddComponentParameter(39, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _customMinutes = value));
-                field.AddComponentParameter(40, "ValueExpression", (System.Linq.Expressions.Expression<Func<int>>)(() => _customMinutes));
+                field.AddComponentParameter(40, "ValueExpression", (Expression<Func<int>>)(() => _customMinutes));
                 field.CloseComponent();
             }));
             builder.CloseComponent();
@@ -124,7 +125,7 @@ public class QuickShareModal : FileManagerComponentBase
                 // The field is read-only, so this callback only keeps the two-way binding contract
                 // of the text field.
                 field.AddComponentParameter(54, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _generatedUrl = value));
-                field.AddComponentParameter(55, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => _generatedUrl));
+                field.AddComponentParameter(55, "ValueExpression", (Expression<Func<string>>)(() => _generatedUrl));
                 field.AddComponentParameter(56, "EndAdornment", (RenderFragment)BuildCopyButton);
                 field.CloseComponent();
             }));
@@ -250,8 +251,7 @@ public class QuickShareModal : FileManagerComponentBase
 
         try
         {
-            var url = await FileItemAppService.GetTemporaryAccessUrlAsync(FileId.Value, minutes);
-            _generatedUrl = url;
+            _generatedUrl = await FileItemAppService.GetTemporaryAccessUrlAsync(FileId.Value, minutes);
             await Notify.SuccessAsync(L["LinkCreated"]);
         }
         catch (Exception ex)
