@@ -539,7 +539,7 @@ public class InMemoryFileManagerStore(IClock clock)
         Path = PathOf(folder),
         Type = folder.ParentId.HasValue ? FolderTypeDto.Regular : FolderTypeDto.Structure,
         StructureKey = folder.StructureKey,
-        HasChildren = _folders.Values.Any(f => f.ParentId == folder.Id),
+        HasChildren = ChildrenOf(folder.Id).Any(),
         FileCount = FilesIn(folder.Id).Count()
     };
 
